@@ -22,7 +22,7 @@ namespace MaskShot
         private Label lblLicense = null!;
         private Button btnLicense = null!;
 
-        private readonly string configPath = Path.Combine(AppContext.BaseDirectory, "Dat", "option.json");
+        private readonly string configPath = Path.Combine(Application.StartupPath, "DAT", "option.json");
         private readonly string positionPath = Path.Combine(Application.StartupPath, "DAT", "position.json");
 
         public Option()
