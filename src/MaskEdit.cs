@@ -48,11 +48,12 @@ namespace MaskShot
             // Missing or unreadable files are skipped, as capture skips them.
             for (int i = 1; i <= 99; i++)
             {
-                if (!File.Exists(MaskPath(i))) continue;
+                string path = MaskPath(i);
+                if (!File.Exists(path)) continue;
 
                 try
                 {
-                    var data = JsonSerializer.Deserialize<MaskData>(File.ReadAllText(MaskPath(i)));
+                    var data = JsonSerializer.Deserialize<MaskData>(File.ReadAllText(path));
                     if (data != null)
                     {
                         lstPatterns.Items.Add(data.PatternName);
