@@ -117,7 +117,7 @@ namespace MaskShot
             }
 
             string instructionText = "ESCキーで終了 / Enterキーで登録 ※最大10マスクまで追加可能 / 右クリックでマスク削除";
-            Font font = new Font("メイリオ", 12, FontStyle.Bold);
+            using Font font = new Font("メイリオ", 12, FontStyle.Bold);
             PointF textOrigin = new PointF(20, 20);
 
             // Drawing the text in white at the eight one-pixel offsets around the origin gives the
@@ -255,6 +255,10 @@ namespace MaskShot
             if (disposing && components != null)
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                originalImage.Dispose();
             }
             base.Dispose(disposing);
         }

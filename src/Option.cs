@@ -125,8 +125,15 @@ namespace MaskShot
         private void SaveWindowPosition()
         {
             var pos = new WindowPosition { X = this.Location.X, Y = this.Location.Y };
-            Directory.CreateDirectory(Path.GetDirectoryName(positionPath)!);
-            File.WriteAllText(positionPath, JsonSerializer.Serialize(pos));
+            // A position that cannot be written (read-only folder, locked file) is dropped, so the
+            // dialog still closes.
+            try
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(positionPath)!);
+                File.WriteAllText(positionPath, JsonSerializer.Serialize(pos));
+            }
+            catch (IOException) { }
+            catch (UnauthorizedAccessException) { }
         }
 
         private void LoadWindowPosition()

@@ -186,6 +186,12 @@ namespace MaskShot
                 {
                     Clipboard.SetImage(screen);
                 }
+                else
+                {
+                    // Only a bitmap left off the clipboard is disposed here: Mono's clipboard
+                    // keeps the bitmap itself and reads it only when another program pastes.
+                    screen.Dispose();
+                }
 
                 // The folder opens only after this dialog is dismissed.
                 MessageBox.Show("スクリーンショットを保存しました。", "保存完了", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -330,7 +336,8 @@ namespace MaskShot
             Thread.Sleep(200); // ボタン反応描画を完全に消す（任意調整）
 
             // The editor receives a fresh screenshot taken after the toolbar has been hidden.
-            using (var editor = new MaskEdit(CaptureScreen(IsMouseCursorEnabled())))
+            using (var shot = CaptureScreen(IsMouseCursorEnabled()))
+            using (var editor = new MaskEdit(shot))
             {
                 editor.ShowDialog(this);
                 this.Show();
@@ -378,10 +385,17 @@ namespace MaskShot
             };
 
             string folder = Path.Combine(Application.StartupPath, "DAT");
-            Directory.CreateDirectory(folder);
-            string path = Path.Combine(folder, "toolbar.json");
+            // A position that cannot be written (read-only folder, locked file) is dropped, so the
+            // program still exits.
+            try
+            {
+                Directory.CreateDirectory(folder);
+                string path = Path.Combine(folder, "toolbar.json");
 
-            File.WriteAllText(path, JsonSerializer.Serialize(pos));
+                File.WriteAllText(path, JsonSerializer.Serialize(pos));
+            }
+            catch (IOException) { }
+            catch (UnauthorizedAccessException) { }
         }
 
         private void LoadWindowPosition()

@@ -45,6 +45,12 @@ namespace MaskShot.Tests
             {
                 Assert.Equal(new[] { true, false, true, false }, Array.ConvertAll(Boxes, b => Ui.Get<CheckBox>(reopened, b).Checked));
                 Assert.Equal(new Point(150, 120), reopened.Location);
+
+                // A position file that cannot be written does not stop the dialog from closing.
+                using (File.Open(Path.Combine(Ui.Dat, "position.json"), FileMode.Open, FileAccess.Read, FileShare.None))
+                {
+                    Ui.Call(reopened, "OnFormClosing", new FormClosingEventArgs(CloseReason.UserClosing, false));
+                }
             }
         }
 

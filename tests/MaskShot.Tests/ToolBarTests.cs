@@ -30,6 +30,11 @@ namespace MaskShot.Tests
             Assert.Equal(new Point(123, 45), toolBar.Location);
 
             toolBar.Location = new Point(200, 100);
+            // A position file that cannot be written does not stop the program from exiting.
+            using (File.Open(Path.Combine(Ui.Dat, "toolbar.json"), FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Ui.Call(toolBar, "OnFormClosing", new FormClosingEventArgs(CloseReason.ApplicationExitCall, false));
+            }
             toolBar.Close();
             Assert.Equal("{\"X\":200,\"Y\":100}", File.ReadAllText(Path.Combine(Ui.Dat, "toolbar.json")));
         }
