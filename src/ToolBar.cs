@@ -248,8 +248,7 @@ namespace MaskShot
 
         private bool IsCopyToClipboardEnabled()
         {
-            var option = LoadOption();
-            return option?.CopyToClipboard == true;
+            return LoadOption()?.CopyToClipboard == true;
         }
 
         private bool IsMouseCursorEnabled()
